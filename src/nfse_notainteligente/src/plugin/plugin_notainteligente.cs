@@ -1200,13 +1200,13 @@ namespace plugins
 
             // Grava o arquivo usando cnpj e Numero da nota
             string chave = cnpj + "." + Numero[0].InnerText + ".xml";
-            StreamWriter sw = new StreamWriter(@"lotes\" + chave);
+            StreamWriter sw = new StreamWriter(Path.Combine("lotes", chave));
             sw.WriteLine(assembly);
             sw.Close();
 
             // Grava o no arquivo usando cnpj e Numero RPS
             chave = cnpj + "." + numeroRps + "." + serieRPS + ".xml";
-            sw = new StreamWriter(@"lotes\" + chave);
+            sw = new StreamWriter(Path.Combine("lotes", chave));
             sw.WriteLine(assembly);
             sw.Close();
 
@@ -1410,10 +1410,10 @@ namespace plugins
             achou = false;
             try
             {
-                if (Directory.Exists(@"lotes") && File.Exists(@"lotes\" + chave + ".xml"))
+                if (Directory.Exists(@"lotes") && File.Exists(Path.Combine("lotes", chave + ".xml")))
                 {
                     XmlDocument doc = new XmlDocument();
-                    doc.Load(@"lotes\" + chave + ".xml");
+                    doc.Load(Path.Combine("lotes", chave + ".xml"));
                     resposta = doc.OuterXml;
                     achou = true;
                 }
