@@ -1,9 +1,12 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.Serialization;
 using nfsecomum;
@@ -47,6 +50,27 @@ public class PluginNotaInteligenteTests : IDisposable
         Directory.Delete(pasta, true);
     }
 
+    // Frente HTTPS do servidor substituto, como a do provedor: somente TLS 1.2, sem pedir certificado
+    // do cliente; decifra uma conexão e a repassa à porta HTTP do servidor
+    private string UrlHttps()
+    {
+        X509Certificate2 certificado = new X509Certificate2(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "teste.pfx"), "1234");
+        ServicePointManager.ServerCertificateValidationCallback = (s, c, cadeia, erros) => true; // certificado de teste, autoassinado
+        TcpListener frente = new TcpListener(IPAddress.Loopback, 0);
+        frente.Start();
+        Task.Run(() =>
+        {
+            TcpClient cliente = frente.AcceptTcpClient();
+            frente.Stop();
+            SslStream tls = new SslStream(cliente.GetStream());
+            tls.AuthenticateAsServer(certificado, false, SslProtocols.Tls12, false);
+            NetworkStream http = new TcpClient("127.0.0.1", new Uri(url).Port).GetStream();
+            Task.Run(() => tls.CopyTo(http));
+            http.CopyTo(tls);
+        });
+        return "https://127.0.0.1:" + ((IPEndPoint)frente.LocalEndpoint).Port + "/api/action";
+    }
+
     private static T Le<T>(string xml)
     {
         return (T)new XmlSerializer(typeof(T)).Deserialize(new StringReader(xml));
@@ -78,11 +102,11 @@ public class PluginNotaInteligenteTests : IDisposable
         return resposta;
     }
 
-    private string ConsultaLote(string protocolo)
+    private string ConsultaLote(string protocolo, string endereco = null)
     {
         string resposta = "";
         plugin.BeltaroConsultarLoteRps(Le<BeltaroConsultarLoteRpsEnvio>("<BeltaroConsultarLoteRpsEnvio><ConsultarLoteRpsEnvio>" + Prestador() +
-            "<Protocolo>" + protocolo + "</Protocolo></ConsultarLoteRpsEnvio></BeltaroConsultarLoteRpsEnvio>"), url, null, ref resposta);
+            "<Protocolo>" + protocolo + "</Protocolo></ConsultarLoteRpsEnvio></BeltaroConsultarLoteRpsEnvio>"), endereco ?? url, null, ref resposta);
         return resposta;
     }
 
@@ -132,7 +156,10 @@ public class PluginNotaInteligenteTests : IDisposable
     [Fact]
     public void EnviarLoteRpsDevolveProtocoloERecusaOReenvio()
     {
-        Assert.Equal("1", Valor(Envia(Lote()), "Protocolo"));
+        // por HTTPS sem certificado do cliente
+        string resposta = "";
+        plugin.BeltaroEnviarLoteRps(Lote(), UrlHttps(), null, ref resposta);
+        Assert.Equal("1", Valor(resposta, "Protocolo"));
         string reenvio = Envia(Lote());
         Assert.Null(Valor(reenvio, "Protocolo"));
         Assert.Equal("E10", Valor(reenvio, "Codigo"));
@@ -152,7 +179,7 @@ public class PluginNotaInteligenteTests : IDisposable
     public void ConsultarLoteRpsDevolveANfseEGravaOsArquivosLotes()
     {
         Envia(Lote());
-        string resposta = ConsultaLote("1");
+        string resposta = ConsultaLote("1", UrlHttps()); // por HTTPS sem certificado do cliente
         Assert.Equal("4", Valor(resposta, "Situacao"));
         Assert.Equal("1", Valor(resposta, "Numero"));
         Assert.Matches("^[0-9A-F]{9}$", Valor(resposta, "CodigoVerificacao"));
@@ -198,7 +225,7 @@ public class PluginNotaInteligenteTests : IDisposable
             "<CpfCnpj><Cnpj>" + Cnpj + "</Cnpj></CpfCnpj><InscricaoMunicipal>12345</InscricaoMunicipal><CodigoMunicipio>3106200</CodigoMunicipio></IdentificacaoNfse>" +
             "<CodigoCancelamento>1</CodigoCancelamento></InfPedidoCancelamento></Pedido></CancelarNfseEnvio></BeltaroCancelarNfseEnvio>");
         string resposta = "", segunda = "";
-        plugin.BeltaroCancelarNfse(pedido, url, null, ref resposta);
+        plugin.BeltaroCancelarNfse(pedido, UrlHttps(), null, ref resposta); // por HTTPS sem certificado do cliente
         plugin.BeltaroCancelarNfse(pedido, url, null, ref segunda);
         Assert.Equal("1", Valor(resposta, "Numero"));
         Assert.Equal(Cnpj, Valor(resposta, "Cnpj"));

@@ -88,7 +88,7 @@ namespace plugins
             System.Net.ServicePointManager.Expect100Continue = false;
             System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Ssl3 | System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
 
-            if (url.StartsWith("https"))
+            if (url.StartsWith("https") && certificado != null)
             {
                 ws.ClientCertificates.Add(certificado);
             }
@@ -146,7 +146,7 @@ namespace plugins
             //Aponta pra URL passe esperada pelo provedor
             ws.Url = url;
 
-            if (url.StartsWith("https"))
+            if (url.StartsWith("https") && certificado != null)
             {
                 ws.ClientCertificates.Add(certificado);
             }
@@ -264,7 +264,7 @@ namespace plugins
             //Aponta pra URL passe esperada pelo provedor
             ws.Url = url;
 
-            if (url.StartsWith("https"))
+            if (url.StartsWith("https") && certificado != null)
             {
                 ws.ClientCertificates.Add(certificado);
             }
@@ -1502,8 +1502,8 @@ namespace plugins
                        
             System.Net.HttpWebRequest httpoReq = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(url);
 
-            System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls;
-            if (url.ToLower().StartsWith("https"))
+            System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
+            if (url.ToLower().StartsWith("https") && certificado != null)
             {
                 httpoReq.ClientCertificates.Add(certificado);
             }
