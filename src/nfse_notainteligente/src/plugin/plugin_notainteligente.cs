@@ -890,7 +890,7 @@ namespace plugins
                 nfseDest.EnderecoPrestadorServico.CodigoMunicipio = nfseOrig.PrestadorServico.Endereco.CodigoMunicipio;
                 nfseDest.EnderecoPrestadorServico.Uf = nfseOrig.PrestadorServico.Endereco.Uf;
                 nfseDest.EnderecoPrestadorServico.CodigoPais = Convert.ToInt16(nfseOrig.PrestadorServico.Endereco.CodigoPais);
-                nfseDest.EnderecoPrestadorServico.CodigoPaisSpecified = (nfseDest.EnderecoPrestadorServico.CodigoPais == 0 ? 0 : 1) != 0;
+                nfseDest.EnderecoPrestadorServico.CodigoPaisSpecified = nfseDest.EnderecoPrestadorServico.CodigoPais != 0;
                 nfseDest.EnderecoPrestadorServico.Cep = nfseOrig.PrestadorServico.Endereco.Cep;
             }
 
@@ -996,7 +996,7 @@ namespace plugins
                         infDeclProsDest.Tomador.Endereco.CodigoMunicipioSpecified = infDeclProsOrig.TomadorServico.Endereco.CodigoMunicipioSpecified;
                         infDeclProsDest.Tomador.Endereco.CodigoMunicipio = infDeclProsOrig.TomadorServico.Endereco.CodigoMunicipio;
                         infDeclProsDest.Tomador.Endereco.Uf = infDeclProsOrig.TomadorServico.Endereco.Uf;
-                        infDeclProsDest.Tomador.Endereco.CodigoPaisSpecified = (infDeclProsOrig.TomadorServico.Endereco.CodigoPais != null && infDeclProsOrig.TomadorServico.Endereco.CodigoPais != "" ? 1 : 0) != 0;
+                        infDeclProsDest.Tomador.Endereco.CodigoPaisSpecified = infDeclProsOrig.TomadorServico.Endereco.CodigoPais != null && infDeclProsOrig.TomadorServico.Endereco.CodigoPais != "";
                         infDeclProsDest.Tomador.Endereco.CodigoPais = Convert.ToInt16(infDeclProsOrig.TomadorServico.Endereco.CodigoPais);
                         infDeclProsDest.Tomador.Endereco.Cep = infDeclProsOrig.TomadorServico.Endereco.Cep.ToString();
 
