@@ -1075,7 +1075,7 @@ namespace plugins
                     //<MensagemRetorno><Codigo>EE04</Codigo><Mensagem> O elemento Numero do tipo tcIdentificacaoRps do elemento IdentificacaoRps do tipo tcInfRps do elemento Rps do tipo tcInfDeclaracaoPrestacaoServico do elemento InfDeclaracaoPrestacaoServic</Mensagem><Correcao>.</Correcao></MensagemRetorno>
                     foreach (XmlNode msg in mensangem)
                     {
-                        xmlCorrecoes += "<MensagemRetorno><Codigo>" + msg.ChildNodes.Item(0).InnerText + "</Codigo><Mensagem>" + msg.ChildNodes.Item(1).InnerText + "</Mensagem><Correcao>" + "." + "</Correcao></MensagemRetorno>"; ;
+                        xmlCorrecoes += "<MensagemRetorno><Codigo>" + msg.ChildNodes.Item(0).InnerText + "</Codigo><Mensagem>" + msg.ChildNodes.Item(1).InnerText + "</Mensagem><Correcao>" + "." + "</Correcao></MensagemRetorno>";
                     }
                     resposta = "<EnviarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno>" + xmlCorrecoes + "</ListaMensagemRetorno></EnviarLoteRpsResposta>";
                     respConLote = "<ConsultarLoteRpsResposta><Situacao>3</Situacao><ListaMensagemRetorno>" + xmlCorrecoes + "<ListaMensagemRetorno><ConsultarLoteRpsResposta>";
@@ -1123,7 +1123,7 @@ namespace plugins
                     //<MensagemRetorno><Codigo>EE04</Codigo><Mensagem> O elemento Numero do tipo tcIdentificacaoRps do elemento IdentificacaoRps do tipo tcInfRps do elemento Rps do tipo tcInfDeclaracaoPrestacaoServico do elemento InfDeclaracaoPrestacaoServic</Mensagem><Correcao>.</Correcao></MensagemRetorno>
                     foreach (XmlNode msg in mensagem)
                     {
-                        xmlCorrecoes += "<MensagemRetorno><Codigo>" + msg.ChildNodes.Item(0).InnerText + "</Codigo><Mensagem>" + msg.ChildNodes.Item(1).InnerText + "</Mensagem><Correcao>" + msg.ChildNodes.Item(1).InnerText + "</Correcao></MensagemRetorno>"; ;
+                        xmlCorrecoes += "<MensagemRetorno><Codigo>" + msg.ChildNodes.Item(0).InnerText + "</Codigo><Mensagem>" + msg.ChildNodes.Item(1).InnerText + "</Mensagem><Correcao>" + msg.ChildNodes.Item(1).InnerText + "</Correcao></MensagemRetorno>";
                         //Status da nota não permite alteração.
                         if (msg.ChildNodes.Item(0).InnerText.Equals("E92") || msg.ChildNodes.Item(0).InnerText.Equals("E180"))
                             situacao = "2";
@@ -1269,7 +1269,7 @@ namespace plugins
                     string xmlCorrecoes = "";
                     foreach (XmlNode msg in MensagemRetorno)
                     {
-                        xmlCorrecoes += "<MensagemRetorno><Codigo>" + msg.ChildNodes.Item(0).InnerText + "</Codigo><Mensagem>" + msg.ChildNodes.Item(1).InnerText + "</Mensagem><Correcao>" + msg.ChildNodes.Item(1).InnerText + "</Correcao></MensagemRetorno>"; ;
+                        xmlCorrecoes += "<MensagemRetorno><Codigo>" + msg.ChildNodes.Item(0).InnerText + "</Codigo><Mensagem>" + msg.ChildNodes.Item(1).InnerText + "</Mensagem><Correcao>" + msg.ChildNodes.Item(1).InnerText + "</Correcao></MensagemRetorno>";
                     }
                     resposta = "<ConsultarNfseRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno>" + xmlCorrecoes + "</ListaMensagemRetorno></ConsultarNfseRpsResposta>";
                 }
@@ -1314,7 +1314,7 @@ namespace plugins
                     string xmlCorrecoes = "";
                     foreach (XmlNode msg in MensagemRetorno)
                     {
-                        xmlCorrecoes += "<MensagemRetorno><Codigo>" + msg.ChildNodes.Item(0).InnerText + "</Codigo><Mensagem>" + msg.ChildNodes.Item(1).InnerText + "</Mensagem><Correcao>" + msg.ChildNodes.Item(2).InnerText + "</Correcao></MensagemRetorno>"; ;
+                        xmlCorrecoes += "<MensagemRetorno><Codigo>" + msg.ChildNodes.Item(0).InnerText + "</Codigo><Mensagem>" + msg.ChildNodes.Item(1).InnerText + "</Mensagem><Correcao>" + msg.ChildNodes.Item(2).InnerText + "</Correcao></MensagemRetorno>";
                     }
                     resposta = "<ConsultarNfseFaixaResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno>" + xmlCorrecoes + "</ListaMensagemRetorno></ConsultarNfseFaixaResposta>";
 
@@ -1354,7 +1354,7 @@ namespace plugins
                     string xmlCorrecoes = "";
                     foreach (XmlNode msg in MensagemRetorno)
                     {
-                        xmlCorrecoes += "<MensagemRetorno><Codigo>" + msg.ChildNodes.Item(0).InnerText + "</Codigo><Mensagem>" + msg.ChildNodes.Item(1).InnerText + "</Mensagem><Correcao>" + msg.ChildNodes.Item(1).InnerText + "</Correcao></MensagemRetorno>"; ;
+                        xmlCorrecoes += "<MensagemRetorno><Codigo>" + msg.ChildNodes.Item(0).InnerText + "</Codigo><Mensagem>" + msg.ChildNodes.Item(1).InnerText + "</Mensagem><Correcao>" + msg.ChildNodes.Item(1).InnerText + "</Correcao></MensagemRetorno>";
                     }
                     resposta = "<CancelarNfseResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno>" + xmlCorrecoes + "</ListaMensagemRetorno></CancelarNfseResposta>";
                 }
@@ -1380,11 +1380,7 @@ namespace plugins
             XmlNodeList Numero = doc.GetElementsByTagName("Numero", "*");
             XmlNodeList InscricaoMunicipal = doc.GetElementsByTagName("InscricaoMunicipal", "*");
             XmlNodeList CodigoCancelamento = doc.GetElementsByTagName("CodigoCancelamento", "*");
-            string assembly;
-
-            assembly = "<RetCancelamento><NfseCancelamento versao=\"2.01\"><Confirmacao><Pedido><InfPedidoCancelamento><IdentificacaoNfse><Numero>" + Numero[0].InnerText + "</Numero><CpfCnpj><Cnpj>" + cnpj[0].InnerText + "</Cnpj></CpfCnpj><InscricaoMunicipal>" + InscricaoMunicipal[0].InnerText + "</InscricaoMunicipal><CodigoMunicipio>" + envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CodigoMunicipio.ToString() + "</CodigoMunicipio></IdentificacaoNfse><CodigoCancelamento>" + CodigoCancelamento[0].InnerText + "</CodigoCancelamento></InfPedidoCancelamento></Pedido><DataHora>" + datahora[0].InnerText + "</DataHora></Confirmacao></NfseCancelamento></RetCancelamento>";
-
-            return assembly;
+            return "<RetCancelamento><NfseCancelamento versao=\"2.01\"><Confirmacao><Pedido><InfPedidoCancelamento><IdentificacaoNfse><Numero>" + Numero[0].InnerText + "</Numero><CpfCnpj><Cnpj>" + cnpj[0].InnerText + "</Cnpj></CpfCnpj><InscricaoMunicipal>" + InscricaoMunicipal[0].InnerText + "</InscricaoMunicipal><CodigoMunicipio>" + envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CodigoMunicipio.ToString() + "</CodigoMunicipio></IdentificacaoNfse><CodigoCancelamento>" + CodigoCancelamento[0].InnerText + "</CodigoCancelamento></InfPedidoCancelamento></Pedido><DataHora>" + datahora[0].InnerText + "</DataHora></Confirmacao></NfseCancelamento></RetCancelamento>";
         }
         public nfsetipos.ConsultarLoteRpsResposta ConverteEnviarLoteRpsSincronoRespostaOrig(nfse_notainteligente.EnviarLoteRpsSincronoResposta orig, string cnpj)
         {
@@ -1425,7 +1421,7 @@ namespace plugins
             }
             catch
             {
-                return resposta = "<ListaMensagemRetorno><MensagemRetorno><Codigo>99</Codigo><Mensagem>Arquivo " + chave + " não encontrado na pasta lotes!</Mensagem><Correcao>Pesquise outro arquivo</Correcao></MensagemRetorno></ListaMensagemRetorno>";
+                return "<ListaMensagemRetorno><MensagemRetorno><Codigo>99</Codigo><Mensagem>Arquivo " + chave + " não encontrado na pasta lotes!</Mensagem><Correcao>Pesquise outro arquivo</Correcao></MensagemRetorno></ListaMensagemRetorno>";
             }
 
         }
@@ -1509,9 +1505,7 @@ namespace plugins
             }
             httpoReq.Method = "POST";
             httpoReq.ContentType = "text/xml; charset=utf-8";
-            string sa = operacao;
-
-            httpoReq.Headers.Add("SOAPAction", sa);
+            httpoReq.Headers.Add("SOAPAction", operacao);
 
 
 
@@ -1564,7 +1558,7 @@ namespace plugins
             }
             catch
             {
-                return xml = "<ListaMensagemRetorno><MensagemRetorno><Codigo>99</Codigo><Mensagem>Arquivo " + chave + " não encontrado na pasta lotes!</Mensagem><Correcao></Correcao></MensagemRetorno></ListaMensagemRetorno>";
+                return "<ListaMensagemRetorno><MensagemRetorno><Codigo>99</Codigo><Mensagem>Arquivo " + chave + " não encontrado na pasta lotes!</Mensagem><Correcao></Correcao></MensagemRetorno></ListaMensagemRetorno>";
             }
 
         }
