@@ -194,11 +194,11 @@ namespace plugins
 
 
             string xml = "";
-            string numeroInicial = envio.ConsultarNfseFaixaEnvio.Prestador.CpfCnpj.Item +
+            string chave = envio.ConsultarNfseFaixaEnvio.Prestador.CpfCnpj.Item +
                                "." + envio.ConsultarNfseFaixaEnvio.Faixa.NumeroNfseFinal;
 
             bool achou;
-            xml = BuscaNotaPorProtocolo(numeroInicial, out achou);
+            xml = BuscaNotaPorProtocolo(chave, out achou);
 
             if (achou)
             {
@@ -1049,7 +1049,7 @@ namespace plugins
             XmlNodeList Protocolo = null;
             XmlNodeList NumeroLote = null;
             XmlNodeList DataRecebimento = null;
-            XmlNodeList mensangem = null;
+            XmlNodeList mensagem = null;
             XmlNodeList CodErro = null;
             XmlNodeList MenErro = null;
 
@@ -1059,7 +1059,7 @@ namespace plugins
                 Protocolo = doc.GetElementsByTagName("Protocolo", "*");
                 NumeroLote = doc.GetElementsByTagName("NumeroLote", "*");
                 DataRecebimento = doc.GetElementsByTagName("DataRecebimento", "*");
-                mensangem = doc.GetElementsByTagName("MensagemRetorno", "*");
+                mensagem = doc.GetElementsByTagName("MensagemRetorno", "*");
                 CodErro = doc.GetElementsByTagName("CodigoErro", "*");
                 MenErro = doc.GetElementsByTagName("MensagemErro", "*");
                 if (CodErro != null && CodErro.Count > 0)
@@ -1067,13 +1067,13 @@ namespace plugins
                     resposta = "<EnviarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno><MensagemRetorno><Codigo>" + CodErro[0].InnerText + "</Codigo><Mensagem>" + MenErro[0].InnerText + "</Mensagem><Correcao></Correcao></MensagemRetorno></ListaMensagemRetorno></EnviarLoteRpsResposta>";
                     respConLote = "<ConsultarLoteRpsResposta><Situacao>3</Situacao><ListaMensagemRetorno><MensagemRetorno><Codigo>E99</Codigo><mensagem>" + MenErro[0].InnerText + "</mensagem><Correcao></Correcao></MensagemRetorno></ListaMensagemRetorno></ConsultarLoteRpsResposta>";
                 }
-                else if (mensangem != null && mensangem.Count > 0)
+                else if (mensagem != null && mensagem.Count > 0)
                 {
 
-                    mensangem = doc.GetElementsByTagName("MensagemRetorno", "*");
+                    mensagem = doc.GetElementsByTagName("MensagemRetorno", "*");
                     string xmlCorrecoes = "";
                     //<MensagemRetorno><Codigo>EE04</Codigo><Mensagem> O elemento Numero do tipo tcIdentificacaoRps do elemento IdentificacaoRps do tipo tcInfRps do elemento Rps do tipo tcInfDeclaracaoPrestacaoServico do elemento InfDeclaracaoPrestacaoServic</Mensagem><Correcao>.</Correcao></MensagemRetorno>
-                    foreach (XmlNode msg in mensangem)
+                    foreach (XmlNode msg in mensagem)
                     {
                         xmlCorrecoes += "<MensagemRetorno><Codigo>" + msg.ChildNodes.Item(0).InnerText + "</Codigo><Mensagem>" + msg.ChildNodes.Item(1).InnerText + "</Mensagem><Correcao>" + "." + "</Correcao></MensagemRetorno>";
                     }
@@ -1192,27 +1192,27 @@ namespace plugins
 
 
 
-            string assembly = "<CompNfse><Nfse><InfNfse><Numero>" + numeroPreNota + "</Numero><CodigoVerificacao>" + CodigoVerificacao[0].InnerText + "</CodigoVerificacao><DataEmissao>" + Competencia + "</DataEmissao><DeclaracaoPrestacaoServico><InfDeclaracaoPrestacaoServico><Rps><IdentificacaoRps><Numero>" + numeroRps + "</Numero><Serie>" + serieRPS + "</Serie><Tipo>" + tipoRps + "</Tipo></IdentificacaoRps><DataEmissao>" + Competencia + "</DataEmissao> <Status>1</Status></Rps><Competencia>" + Competencia + "</Competencia>";
+            string compNfse = "<CompNfse><Nfse><InfNfse><Numero>" + numeroPreNota + "</Numero><CodigoVerificacao>" + CodigoVerificacao[0].InnerText + "</CodigoVerificacao><DataEmissao>" + Competencia + "</DataEmissao><DeclaracaoPrestacaoServico><InfDeclaracaoPrestacaoServico><Rps><IdentificacaoRps><Numero>" + numeroRps + "</Numero><Serie>" + serieRPS + "</Serie><Tipo>" + tipoRps + "</Tipo></IdentificacaoRps><DataEmissao>" + Competencia + "</DataEmissao> <Status>1</Status></Rps><Competencia>" + Competencia + "</Competencia>";
             if (OptanteSimplesNacional != null && OptanteSimplesNacional.Count > 0)
-                assembly = assembly + "<OptanteSimplesNacional>" + OptanteSimplesNacional[0].InnerText + "</OptanteSimplesNacional>";
-            assembly = assembly + "<IncentivoFiscal>" + IncentivoFiscal + "</IncentivoFiscal>";
-            assembly += "</InfDeclaracaoPrestacaoServico></DeclaracaoPrestacaoServico></InfNfse></Nfse></CompNfse>";
+                compNfse = compNfse + "<OptanteSimplesNacional>" + OptanteSimplesNacional[0].InnerText + "</OptanteSimplesNacional>";
+            compNfse = compNfse + "<IncentivoFiscal>" + IncentivoFiscal + "</IncentivoFiscal>";
+            compNfse += "</InfDeclaracaoPrestacaoServico></DeclaracaoPrestacaoServico></InfNfse></Nfse></CompNfse>";
 
             // Grava o arquivo usando cnpj e Numero da nota
             string chave = cnpj + "." + Numero[0].InnerText + ".xml";
             StreamWriter sw = new StreamWriter(Path.Combine("lotes", chave));
-            sw.WriteLine(assembly);
+            sw.WriteLine(compNfse);
             sw.Close();
 
             // Grava o no arquivo usando cnpj e Numero RPS
             chave = cnpj + "." + numeroRps + "." + serieRPS + ".xml";
             sw = new StreamWriter(Path.Combine("lotes", chave));
-            sw.WriteLine(assembly);
+            sw.WriteLine(compNfse);
             sw.Close();
 
 
             
-            return assembly;
+            return compNfse;
         }
         public static string retornaNumeroNfse(string numeroNfse)
         {
