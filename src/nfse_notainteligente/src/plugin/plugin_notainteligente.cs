@@ -1069,8 +1069,6 @@ namespace plugins
                 }
                 else if (mensagem != null && mensagem.Count > 0)
                 {
-
-                    mensagem = doc.GetElementsByTagName("MensagemRetorno", "*");
                     string xmlCorrecoes = "";
                     //<MensagemRetorno><Codigo>EE04</Codigo><Mensagem> O elemento Numero do tipo tcIdentificacaoRps do elemento IdentificacaoRps do tipo tcInfRps do elemento Rps do tipo tcInfDeclaracaoPrestacaoServico do elemento InfDeclaracaoPrestacaoServic</Mensagem><Correcao>.</Correcao></MensagemRetorno>
                     foreach (XmlNode msg in mensagem)
